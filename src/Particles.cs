@@ -24,6 +24,9 @@ namespace HauntedMatch
         public float StartAlpha;
     }
 
+    /// <summary>The seven effect variants, numbered in the order FireNextCycle rotates through them.</summary>
+    public enum EffectKind { Burst, Sparkle, GlowPulse, ComboText, ScreenShake, Bounce, CascadeFlash }
+
     /// <summary>
     /// Frame-driven effect engine. Holds a particle pool plus screen-shake and cascade-flash
     /// state, cycles through the seven visual effect variants for successive merge cycles, and
