@@ -314,7 +314,7 @@ namespace HauntedMatch
                 g.DrawRectangle(pen, 0, 0, ClientSize.Width - 1, ClientSize.Height - 1);
         }
 
-        private void DrawCover(Graphics g, Bitmap img, Rectangle dst)
+        internal static void DrawCover(Graphics g, Bitmap img, Rectangle dst)
         {
             // A zero-size destination would make the aspect ratio below divide by a zero height.
             if (img == null || dst.Width < 1 || dst.Height < 1) return;
