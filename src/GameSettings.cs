@@ -74,13 +74,13 @@ namespace HauntedMatch
         {
             return (CoinSet >= 0 && CoinSet < CoinSetFolders.Length) ? CoinSetFolders[CoinSet] : "";
         }
-        private static string PathOnDisk()
+        internal static string PathOnDisk(string file = "settings.dat")
         {
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "HauntedMatch");
             // A no-op when the folder already exists; both Load and Save go through here, so the
             // folder exists before any write.
             Directory.CreateDirectory(dir);
-            return Path.Combine(dir, "settings.dat");
+            return Path.Combine(dir, file);
         }
         public static GameSettings Load()
         {
@@ -156,7 +156,7 @@ namespace HauntedMatch
         {
             return LevelConfig.Generate(ActiveTypes, CompleteLevel, GoalCompletions, null, Rows, Cols, 0);
         }
-        private static int ToInt(string s, int def)
+        internal static int ToInt(string s, int def)
         {
             // Invariant culture; any unparsable value yields def rather than throwing.
             int v; return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out v) ? v : def;

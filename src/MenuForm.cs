@@ -92,6 +92,8 @@ namespace HauntedMatch
         {
             GameProgress prog = GameProgress.Load();
             _continueBtn.Enabled = prog.HasSavedBoard;
+            // A game's Settings button may have saved new settings.
+            _settings = GameSettings.Current;
         }
 
         private void OnArcade(object sender, EventArgs e)
@@ -135,6 +137,8 @@ namespace HauntedMatch
                 if (sf.ShowDialog(this) == DialogResult.OK)
                     _settings = sf.Result;
             }
+            // Takes the keyboard back from the closed dialog, so Esc still closes the menu.
+            Focus();
             Sound.ApplyAudioSettings();
         }
 
