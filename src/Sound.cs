@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Media;
 using System.Text;
+using System.Threading;
 
 namespace HauntedMatch
 {
@@ -14,7 +15,9 @@ namespace HauntedMatch
     {
         private static int _volume = GameSettings.Current.Volume;   // 0-100
         private static bool _sfxOn = GameSettings.Current.SfxOn;
-        private static SoundPlayer _music;
+        private static volatile SoundPlayer _music;
+        // The thread that loops the music under Mono; null on Windows.
+        private static Thread _loop;
         // The track and volume the music plays at; -1 while no music plays.
         private static int _track = -1, _musicVolume = -1;
         // The unscaled file of the last track read, so a volume change does not read it again.
@@ -64,17 +67,23 @@ namespace HauntedMatch
             if (f == null) return;
             try {
                 if (f != _rawFile) { _raw = File.ReadAllBytes(Path.Combine(Assets.Dir, "music", f)); _rawFile = f; }
-                _music = new SoundPlayer(new MemoryStream(ScaleSamples((byte[])_raw.Clone(), _volume)));
-                _music.PlayLooping();
+                SoundPlayer p = _music = new SoundPlayer(new MemoryStream(ScaleSamples((byte[])_raw.Clone(), _volume)));
+                // Mono's PlayLooping loses a Stop() that comes before its pool thread begins, so
+                // there the music loops on a thread of its own, which StopMusic stops until it ends.
+                if (Type.GetType("Mono.Runtime") == null) p.PlayLooping();
+                else (_loop = new Thread(() => { while (_music == p) p.PlaySync(); }) { IsBackground = true }).Start();
             } catch { _music = null; }
         }
 
         private static void StopMusic()
         {
             _track = -1;
-            if (_music == null) return;
-            try { _music.Stop(); _music.Dispose(); } catch { }
+            SoundPlayer p = _music;
+            Thread t = _loop;
             _music = null;
+            if (p == null) return;
+            try { p.Stop(); p.Dispose(); } catch { }
+            if (t != null) new Thread(() => { do { p.Stop(); } while (!t.Join(20)); }) { IsBackground = true }.Start();
         }
 
         private static void Effect(double f0, double f1, double seconds)
