@@ -118,7 +118,7 @@ namespace HauntedMatch
         public void Clear()
         {
             _ps.Clear();
-            _shakeTime = _flashTime = 0f;
+            _shakeMag = _shakeTime = _flashTime = 0f;
             ShakeX = ShakeY = FlashAlpha = 0f;
         }
 
