@@ -41,12 +41,12 @@ namespace HauntedMatch
             _settings = GameSettings.Load();
 
             // art y: 444 + slot*134; buttons at art x 194..629, 106px tall
-            GlowButton play = MakeButton("Arcade Mode", 0, Color.FromArgb(236, 140, 72));
-            play.Click += OnArcade;
-            Controls.Add(play);
-            GlowButton myHouse = MakeButton("Endless Mode", 1, Color.FromArgb(240, 202, 92));
-            myHouse.Click += OnNewGame;
-            Controls.Add(myHouse);
+            GlowButton arcade = MakeButton("Arcade Mode", 0, Color.FromArgb(236, 140, 72));
+            arcade.Click += OnArcade;
+            Controls.Add(arcade);
+            GlowButton endless = MakeButton("Endless Mode", 1, Color.FromArgb(240, 202, 92));
+            endless.Click += OnNewGame;
+            Controls.Add(endless);
             _continueBtn = MakeButton("Continue", 2, Color.FromArgb(110, 208, 112));
             _continueBtn.Click += OnContinue;
             Controls.Add(_continueBtn);
