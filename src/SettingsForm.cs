@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
@@ -149,20 +150,20 @@ namespace HauntedMatch
             CancelButton = cancel;
             AcceptButton = save;
             // Make the tab pages' labels/checkboxes transparent so the scene shows.
-            foreach (object pg in _tabs.TabPages)
-                foreach (Control c in ((TabPage)pg).Controls)
+            foreach (TabPage pg in _tabs.TabPages)
+                foreach (Control c in pg.Controls)
                     if (c is Label || c is CheckBox) c.BackColor = Color.Transparent;
         }
 
         private void BuildGameplay(TabPage p, GameSettings current)
         {
             // colors in play, two columns of checkboxes
-            Label lc = new Label();
-            lc.Text = "Colors in play (pick 3-6):";
-            lc.ForeColor = Gold;
-            lc.AutoSize = true;
-            lc.Location = new Point(14, 14);
-            p.Controls.Add(lc);
+            Label colorsLabel = new Label();
+            colorsLabel.Text = "Colors in play (pick 3-6):";
+            colorsLabel.ForeColor = Gold;
+            colorsLabel.AutoSize = true;
+            colorsLabel.Location = new Point(14, 14);
+            p.Controls.Add(colorsLabel);
             // The loop index doubles as the TileType value and the Names index. Two columns 200 px
             // apart and rows 38 px apart; e.g. i=5 lands at (226, 122).
             for (int i = 0; i < 6; i++) {
@@ -179,12 +180,12 @@ namespace HauntedMatch
             }
 
             // complete level (clamped to the spinner's range)
-            Label l1 = new Label();
-            l1.Text = "Complete a tile at level:";
-            l1.ForeColor = Gold;
-            l1.AutoSize = true;
-            l1.Location = new Point(14, 172);
-            p.Controls.Add(l1);
+            Label levelLabel = new Label();
+            levelLabel.Text = "Complete a tile at level:";
+            levelLabel.ForeColor = Gold;
+            levelLabel.AutoSize = true;
+            levelLabel.Location = new Point(14, 172);
+            p.Controls.Add(levelLabel);
             // Minimum and Maximum are set before Value, and Value is clamped, because
             // NumericUpDown throws when Value is outside its range.
             _level.Minimum = 2; _level.Maximum = 6;
@@ -194,21 +195,21 @@ namespace HauntedMatch
             _level.BackColor = Panel; _level.ForeColor = Ink;
             _level.Font = new Font("Segoe UI", 12f, FontStyle.Bold);
             p.Controls.Add(_level);
-            Label h1 = new Label();
-            h1.Text = "(tiles merge up to this level, then clear and count)";
-            h1.ForeColor = Color.FromArgb(150, 158, 184);
-            h1.Font = new Font("Segoe UI", 8f);
-            h1.AutoSize = true;
-            h1.Location = new Point(16, 200);
-            p.Controls.Add(h1);
+            Label levelHint = new Label();
+            levelHint.Text = "(tiles merge up to this level, then clear and count)";
+            levelHint.ForeColor = Color.FromArgb(150, 158, 184);
+            levelHint.Font = new Font("Segoe UI", 8f);
+            levelHint.AutoSize = true;
+            levelHint.Location = new Point(16, 200);
+            p.Controls.Add(levelHint);
 
             // goal
-            Label l2 = new Label();
-            l2.Text = "Tiles to complete to win:";
-            l2.ForeColor = Gold;
-            l2.AutoSize = true;
-            l2.Location = new Point(14, 230);
-            p.Controls.Add(l2);
+            Label goalLabel = new Label();
+            goalLabel.Text = "Tiles to complete to win:";
+            goalLabel.ForeColor = Gold;
+            goalLabel.AutoSize = true;
+            goalLabel.Location = new Point(14, 230);
+            p.Controls.Add(goalLabel);
             // Same clamp as above: 3-60, matching the spinner's limits.
             _goal.Minimum = 3; _goal.Maximum = 60;
             _goal.Value = Math.Min(60, Math.Max(3, current.GoalCompletions));
@@ -242,12 +243,12 @@ namespace HauntedMatch
 
         private void BuildAudio(TabPage p, GameSettings current)
         {
-            Label l5 = new Label();
-            l5.Text = "Music:";
-            l5.ForeColor = Gold;
-            l5.AutoSize = true;
-            l5.Location = new Point(14, 20);
-            p.Controls.Add(l5);
+            Label musicLabel = new Label();
+            musicLabel.Text = "Music:";
+            musicLabel.ForeColor = Gold;
+            musicLabel.AutoSize = true;
+            musicLabel.Location = new Point(14, 20);
+            p.Controls.Add(musicLabel);
             _music.DropDownStyle = ComboBoxStyle.DropDownList;
             _music.Location = new Point(108, 16);
             _music.Width = 322;
@@ -277,12 +278,12 @@ namespace HauntedMatch
             _sfxOn.Location = new Point(214, 62);
             p.Controls.Add(_sfxOn);
 
-            Label lv = new Label();
-            lv.Text = "Volume:";
-            lv.ForeColor = Gold;
-            lv.AutoSize = true;
-            lv.Location = new Point(14, 110);
-            p.Controls.Add(lv);
+            Label volumeLabel = new Label();
+            volumeLabel.Text = "Volume:";
+            volumeLabel.ForeColor = Gold;
+            volumeLabel.AutoSize = true;
+            volumeLabel.Location = new Point(14, 110);
+            p.Controls.Add(volumeLabel);
             _volume.Minimum = 0; _volume.Maximum = 100;
             _volume.TickFrequency = 10; _volume.LargeChange = 10; _volume.SmallChange = 5;
             // TrackBar throws outside its range, and the passed-in settings need not come from
@@ -308,12 +309,12 @@ namespace HauntedMatch
 
         private void BuildVisuals(TabPage p, GameSettings current)
         {
-            Label l6 = new Label();
-            l6.Text = "Coin set:";
-            l6.ForeColor = Gold;
-            l6.AutoSize = true;
-            l6.Location = new Point(14, 20);
-            p.Controls.Add(l6);
+            Label coinSetLabel = new Label();
+            coinSetLabel.Text = "Coin set:";
+            coinSetLabel.ForeColor = Gold;
+            coinSetLabel.AutoSize = true;
+            coinSetLabel.Location = new Point(14, 20);
+            p.Controls.Add(coinSetLabel);
             _coinset.DropDownStyle = ComboBoxStyle.DropDownList;
             _coinset.Location = new Point(108, 16);
             _coinset.Width = 322;
@@ -324,12 +325,12 @@ namespace HauntedMatch
             _coinset.SelectedIndex = Math.Min(GameSettings.CoinSetNames.Length - 1, Math.Max(0, current.CoinSet));
             p.Controls.Add(_coinset);
 
-            Label lq = new Label();
-            lq.Text = "Graphics quality:";
-            lq.ForeColor = Gold;
-            lq.AutoSize = true;
-            lq.Location = new Point(14, 64);
-            p.Controls.Add(lq);
+            Label qualityLabel = new Label();
+            qualityLabel.Text = "Graphics quality:";
+            qualityLabel.ForeColor = Gold;
+            qualityLabel.AutoSize = true;
+            qualityLabel.Location = new Point(14, 64);
+            p.Controls.Add(qualityLabel);
             _quality.DropDownStyle = ComboBoxStyle.DropDownList;
             _quality.Location = new Point(164, 60);
             _quality.Width = 266;
@@ -402,7 +403,7 @@ namespace HauntedMatch
 
         private void OnSave(object sender, EventArgs e)
         {
-            System.Collections.Generic.List<TileType> types = new System.Collections.Generic.List<TileType>();
+            List<TileType> types = new List<TileType>();
             // Checkbox index i maps to TileType i, as in BuildGameplay.
             for (int i = 0; i < 6; i++) if (_colorChecks[i].Checked) types.Add((TileType)i);
             // Validation runs before anything is saved or applied; switching to the Gameplay tab
