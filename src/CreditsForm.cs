@@ -16,19 +16,19 @@ namespace HauntedMatch
         private struct Row
         {
             public string Text;
-            public K Kind;
-            public Row(string t, K k) { Text = t; Kind = k; }
+            public RowKind Kind;
+            public Row(string t, RowKind k) { Text = t; Kind = k; }
         }
 
         /// <summary>
         /// Gap and BigGap rows carry no text and only add vertical space (18 and 42 px).
         /// </summary>
-        private enum K { Title, Head, Sub, Name, Line, Small, Gap, BigGap }
+        private enum RowKind { Title, Head, Sub, Name, Line, Small, Gap, BigGap }
 
         private readonly List<Row> _rows = new List<Row>();
         private Bitmap _bg;
         private float _scroll;           // px already scrolled
-        private const float PXPS = 95f;  // scroll speed (px / sec)
+        private const float ScrollSpeed = 95f;   // px / sec
         private int _contentH;
         private int _maxScroll;
         private bool _done;
@@ -101,87 +101,87 @@ namespace HauntedMatch
             _timer.Start();
         }
 
-        private void Add(string t, K k) { _rows.Add(new Row(t, k)); }
+        private void Add(string t, RowKind k) { _rows.Add(new Row(t, k)); }
 
         private void BuildRows()
         {
-            Add("HAUNTED  MATCH", K.Title);
-            Add("a hex match-and-merge puzzle", K.Small);
-            Add("", K.BigGap);
+            Add("HAUNTED  MATCH", RowKind.Title);
+            Add("a hex match-and-merge puzzle", RowKind.Small);
+            Add("", RowKind.BigGap);
 
-            Add("CREATED BY", K.Head);
-            Add("Jordan Vale", K.Name);
-            Add("", K.BigGap);
+            Add("CREATED BY", RowKind.Head);
+            Add("Jordan Vale", RowKind.Name);
+            Add("", RowKind.BigGap);
 
-            Add("MUSIC", K.Head);
-            Add("", K.Gap);
-            Add("Kevin MacLeod   -   incompetech.com", K.Sub);
-            Add("Licensed under Creative Commons Attribution 4.0", K.Small);
-            Add("", K.Gap);
-            Add("Spellbound", K.Line);
-            Add("Classic Horror", K.Line);
-            Add("Apprehension", K.Line);
-            Add("Ghost Story", K.Line);
-            Add("", K.BigGap);
+            Add("MUSIC", RowKind.Head);
+            Add("", RowKind.Gap);
+            Add("Kevin MacLeod   -   incompetech.com", RowKind.Sub);
+            Add("Licensed under Creative Commons Attribution 4.0", RowKind.Small);
+            Add("", RowKind.Gap);
+            Add("Spellbound", RowKind.Line);
+            Add("Classic Horror", RowKind.Line);
+            Add("Apprehension", RowKind.Line);
+            Add("Ghost Story", RowKind.Line);
+            Add("", RowKind.BigGap);
 
-            Add("Eric Matyas   -   soundimage.org", K.Sub);
-            Add("Licensed under Creative Commons Attribution 4.0", K.Small);
-            Add("", K.Gap);
-            Add("Digital Clouds", K.Line);
-            Add("Imaginary Places", K.Line);
-            Add("Kingdom Quest", K.Line);
-            Add("Of Far Away Places", K.Line);
-            Add("RPG Map", K.Line);
-            Add("The Ghosties' Night Out", K.Line);
-            Add("The Lost Island of Jewels", K.Line);
-            Add("The Spunky Princess", K.Line);
-            Add("The Village", K.Line);
-            Add("", K.BigGap);
+            Add("Eric Matyas   -   soundimage.org", RowKind.Sub);
+            Add("Licensed under Creative Commons Attribution 4.0", RowKind.Small);
+            Add("", RowKind.Gap);
+            Add("Digital Clouds", RowKind.Line);
+            Add("Imaginary Places", RowKind.Line);
+            Add("Kingdom Quest", RowKind.Line);
+            Add("Of Far Away Places", RowKind.Line);
+            Add("RPG Map", RowKind.Line);
+            Add("The Ghosties' Night Out", RowKind.Line);
+            Add("The Lost Island of Jewels", RowKind.Line);
+            Add("The Spunky Princess", RowKind.Line);
+            Add("The Village", RowKind.Line);
+            Add("", RowKind.BigGap);
 
-            Add("CLASSICAL", K.Head);
-            Add("", K.Gap);
-            Add("Toccata and Fugue in D minor, BWV 565", K.Line);
-            Add("Johann Sebastian Bach   -   Public Domain", K.Small);
-            Add("", K.Gap);
-            Add("Danse Macabre, Op. 40", K.Line);
-            Add("Camille Saint-Saens", K.Small);
-            Add("Philadelphia Symphony Orchestra   -   CC0", K.Small);
-            Add("", K.BigGap);
+            Add("CLASSICAL", RowKind.Head);
+            Add("", RowKind.Gap);
+            Add("Toccata and Fugue in D minor, BWV 565", RowKind.Line);
+            Add("Johann Sebastian Bach   -   Public Domain", RowKind.Small);
+            Add("", RowKind.Gap);
+            Add("Danse Macabre, Op. 40", RowKind.Line);
+            Add("Camille Saint-Saens", RowKind.Small);
+            Add("Philadelphia Symphony Orchestra   -   CC0", RowKind.Small);
+            Add("", RowKind.BigGap);
 
-            Add("SOUND EFFECTS", K.Head);
-            Add("Original, generated procedurally for Haunted Match", K.Small);
-            Add("", K.BigGap);
+            Add("SOUND EFFECTS", RowKind.Head);
+            Add("Original, generated procedurally for Haunted Match", RowKind.Small);
+            Add("", RowKind.BigGap);
 
-            Add("Licensed music used under", K.Small);
-            Add("Creative Commons Attribution 4.0", K.Small);
-            Add("creativecommons.org/licenses/by/4.0", K.Small);
-            Add("", K.BigGap);
-            Add("", K.BigGap);
-            Add("Thank you for playing!", K.Name);
+            Add("Licensed music used under", RowKind.Small);
+            Add("Creative Commons Attribution 4.0", RowKind.Small);
+            Add("creativecommons.org/licenses/by/4.0", RowKind.Small);
+            Add("", RowKind.BigGap);
+            Add("", RowKind.BigGap);
+            Add("Thank you for playing!", RowKind.Name);
         }
 
-        private Font FontFor(K k)
+        private Font FontFor(RowKind k)
         {
             switch (k)
             {
-                case K.Title: return _fTitle;
-                case K.Head: return _fHead;
-                case K.Sub: return _fSub;
-                case K.Name: return _fName;
-                case K.Small: return _fSmall;
+                case RowKind.Title: return _fTitle;
+                case RowKind.Head: return _fHead;
+                case RowKind.Sub: return _fSub;
+                case RowKind.Name: return _fName;
+                case RowKind.Small: return _fSmall;
                 default: return _fLine;
             }
         }
 
-        private Color ColorFor(K k)
+        private Color ColorFor(RowKind k)
         {
             switch (k)
             {
-                case K.Title:
-                case K.Head: return Gold;
-                case K.Sub:
-                case K.Name: return Cream;
-                case K.Small: return Faint;
+                case RowKind.Title:
+                case RowKind.Head: return Gold;
+                case RowKind.Sub:
+                case RowKind.Name: return Cream;
+                case RowKind.Small: return Faint;
                 default: return Soft;
             }
         }
@@ -190,18 +190,18 @@ namespace HauntedMatch
         /// Row pitch in pixels. These sum to the content height that sets the scroll length, so
         /// changing one changes how long the credits run.
         /// </summary>
-        private int HeightFor(K k)
+        private int HeightFor(RowKind k)
         {
             switch (k)
             {
-                case K.Title: return 58;
-                case K.Head: return 44;
-                case K.Sub: return 34;
-                case K.Name: return 40;
-                case K.Line: return 28;
-                case K.Small: return 24;
-                case K.Gap: return 18;
-                case K.BigGap: return 42;
+                case RowKind.Title: return 58;
+                case RowKind.Head: return 44;
+                case RowKind.Sub: return 34;
+                case RowKind.Name: return 40;
+                case RowKind.Line: return 28;
+                case RowKind.Small: return 24;
+                case RowKind.Gap: return 18;
+                case RowKind.BigGap: return 42;
                 default: return 28;
             }
         }
@@ -219,7 +219,7 @@ namespace HauntedMatch
             {
                 // Scroll comes from elapsed wall-clock time rather than a per-tick step, so a late
                 // or skipped tick does not slow the credits. After 10 s the offset is 950 px.
-                _scroll = (float)((DateTime.Now - _start).TotalSeconds * PXPS);
+                _scroll = (float)((DateTime.Now - _start).TotalSeconds * ScrollSpeed);
                 // Clamped and timestamped once. After that, ticks only wait out a 2-second hold,
                 // with all rows scrolled off, before closing.
                 if (_scroll >= _maxScroll)
@@ -284,7 +284,7 @@ namespace HauntedMatch
                     int rh = HeightFor(r.Kind);
                     // Only rows that overlap the window, with 12 px of slack, are drawn. Gap rows
                     // and empty text just take up space.
-                    if (r.Kind != K.Gap && r.Kind != K.BigGap && !string.IsNullOrEmpty(r.Text) &&
+                    if (r.Kind != RowKind.Gap && r.Kind != RowKind.BigGap && !string.IsNullOrEmpty(r.Text) &&
                         y + rh > -12 && y < ClientSize.Height + 12)
                     {
                         Font f = FontFor(r.Kind);
