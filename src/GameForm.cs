@@ -57,7 +57,7 @@ namespace HauntedMatch
 
             Button settings = new Button
             {
-                Text = "Settings", Location = new Point(179, 693 - 50), Size = new Size(110, 40),
+                Text = "Settings", Location = new Point(179, ClientSize.Height - 50), Size = new Size(110, 40),
                 FlatStyle = FlatStyle.Flat, FlatAppearance = { BorderColor = Gold, BorderSize = 2 },
                 BackColor = Color.FromArgb(28, 24, 14), ForeColor = Ink,
                 Font = new Font("Segoe UI", 11f, FontStyle.Bold)

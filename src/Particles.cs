@@ -206,8 +206,7 @@ namespace HauntedMatch
                 Gravity = radius * 1.2f, Color = Color.FromArgb(255, 226, 120),
                 Shape = 3, Text = "+" + display, StartAlpha = 1f
             });
-            int n = 3;
-            for (int i = 0; i < n; i++)
+            for (int i = 0; i < 3; i++)
             {
                 _ps.Add(new Particle
                 {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -19,7 +20,7 @@ namespace HauntedMatch.Tests
             Ui.Call(m, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
             Ui.Call(m, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 40, 30, 0));
             Assert.Equal(new Point(at.X + 30, at.Y + 20), m.Location);
-            Ui.Call(Ui.Find<Control>(m, "Quit"), "OnClick", System.EventArgs.Empty);
+            Ui.Call(Ui.Find<Control>(m, "Quit"), "OnClick", EventArgs.Empty);
             Assert.True(m.IsDisposed);
 
             m = new MenuForm();

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text;
 using HauntedMatch;
 using Xunit;
 
@@ -100,7 +101,7 @@ namespace HauntedMatch.Tests
             byte[] wav = Sound.ScaleSamples(ms.ToArray(), 50);
             Assert.Equal(500, BitConverter.ToInt16(wav, 44));
             Assert.Equal(-1000, BitConverter.ToInt16(wav, 46));
-            Assert.Equal("fmt ", System.Text.Encoding.ASCII.GetString(wav, 12, 4));
+            Assert.Equal("fmt ", Encoding.ASCII.GetString(wav, 12, 4));
         }
     }
 }
